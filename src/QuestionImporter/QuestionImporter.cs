@@ -291,8 +291,6 @@ namespace QuestionImporter
 
         private static string ShowUsage()
         {
-             // Help states that QuestionImporter.exe.config is the default, but Main falls back to
-             // Import.config.
              return _eoln +
                     "Usage:\r\n" +
                     "QuestionImporter.exe -i=\\relativepath\\questionPool.xml [-c=\\relativepath\\myImport.config] [-?]\r\n" +
@@ -300,7 +298,7 @@ namespace QuestionImporter
                     "Mandatory Arguments:\r\n" +
                     "\t-i: input xml file containing question pool xml\r\n" +
                     "Optional Arguments:\r\n" +
-                    "\t-c: config file, if not set QuestionImporter.exe.config is used\r\n" +
+                    "\t-c: config file, if not set Import.config is used\r\n" +
                     "\t-h: shows this help\r\n" +
                     "\t-?: shows this help\r\n" + 
                     _eoln;

@@ -1,0 +1,7 @@
+namespace Viversa.BizObjects
+{
+    /// <summary>The logged-in user.</summary>
+    public class AppUser
+    {
+    }
+}
