@@ -96,9 +96,12 @@ namespace Tests
         [Fact]
         public void NewestOfOneIdTwiceInAPoolWins()
         {
-            Import(false, Question("Q1", "2026-02-01T00:00:00", "new"), Question("Q1", "2026-01-01T00:00:00", "old"));
+            string log;
+            Import(false, out log, Question("Q1", "2026-01-01T00:00:00", "old"), Question("Q1", "2026-03-01T00:00:00", "new"),
+                   Question("Q1", "2026-02-01T00:00:00", "older"));
 
             Assert.Equal("new", Query("SELECT text FROM questions").Rows[0][0]);
+            Assert.Equal("", log);
             Assert.Single(Query("SELECT * FROM questions").Rows);
             Assert.Equal(2, Query("SELECT * FROM answers").Rows.Count);
         }
