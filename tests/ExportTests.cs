@@ -25,7 +25,7 @@ namespace Tests
         [Fact]
         public void ExcelExportHoldsHeadlineSubheadlineLinesAndParticipantsWithTheFooterAsPageFooter()
         {
-            ExcelFileHandler handler = ParticipantListExportHelper.HandleExcelExport("Headline", "Line 1\r\nLine 2", "Footer 1\nFooter 2", "list", Participants());
+            ExcelFileHandler handler = ParticipantListExportHelper.HandleExcelExport("Headline", "Line 1\r\nLine 2", "Footer 1\nR&D", "list", Participants());
 
             using (ExcelPackage package = new ExcelPackage(handler.DataStream))
             {
@@ -34,7 +34,7 @@ namespace Tests
                 Assert.Equal(new[] { "Headline|", "Line 1|", "Line 2|", "|", "Name|Email", "Ann Smith|ann@example.org", "Bob, Jr.|bob@example.org" }, rows);
                 Assert.False(sheet.Cells[1, 1].Style.Font.Bold);
                 Assert.True(sheet.Cells[5, 1].Style.Font.Bold);
-                Assert.Equal("Footer 1\nFooter 2", sheet.HeaderFooter.OddFooter.CenteredText);
+                Assert.Equal("Footer 1\nR&&D", sheet.HeaderFooter.OddFooter.CenteredText);
             }
         }
 

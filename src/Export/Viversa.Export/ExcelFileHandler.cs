@@ -47,7 +47,8 @@ namespace Viversa.Export
             {
                 if (table.TableName == "FooterTable")
                 {
-                    sheet.HeaderFooter.OddFooter.CenteredText = string.Join("\n", table.Rows.Cast<DataRow>().Select(r => r[0]));
+                    // A single & starts a code in a page footer, so it is doubled.
+                    sheet.HeaderFooter.OddFooter.CenteredText = string.Join("\n", table.Rows.Cast<DataRow>().Select(r => r[0])).Replace("&", "&&");
                     continue;
                 }
                 bool includeHeaders = !Equals(table.ExtendedProperties["IncludeHeaders"], false);
