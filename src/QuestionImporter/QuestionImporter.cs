@@ -46,8 +46,7 @@ namespace QuestionImporter
         /// </summary>
         private static int _userId = 0;
         /// <summary>
-        /// Default used when the config has no language element. A non-numeric language value
-        /// leaves this at 0, because int.TryParse writes 0 on failure.
+        /// Default used when the config has no language element or a non-numeric one.
         /// </summary>
         private static int _languageId = 1031;
         private static DataLayerDb _datalayer = null;
@@ -136,7 +135,11 @@ namespace QuestionImporter
                                 _datalayer = new DataLayerDb(child.InnerXml);
                                 break;
                             case "language":
-                                int.TryParse(child.InnerXml, out _languageId);
+                                int languageId;
+                                if (int.TryParse(child.InnerXml, out languageId))
+                                    _languageId = languageId;
+                                else
+                                    WriteLine(string.Format("Language {0} is not a number, {1} is used", child.InnerXml, _languageId));
                                 break;
                             case "import":
                                 foreach (System.Xml.XmlNode ch in child.ChildNodes)
