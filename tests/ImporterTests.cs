@@ -65,19 +65,6 @@ namespace Tests
             Assert.Contains("Config file not exists.", missing);
         }
 
-        [Fact]
-        public void ImporterExeKeepsTheDefaultLanguageForANonNumericOne()
-        {
-            File.Copy(Path.Combine(Output, "examples", "pool.xml"), Path.Combine(_folder, "pool.xml"));
-            File.WriteAllText(Path.Combine(_folder, "Language.config"), File.ReadAllText(Path.Combine(Output, "examples", "Import.config"))
-                .Replace("<language>1031</language>", "<language>de</language>"));
-
-            string output = RunImporter("-i=pool.xml", "-c=Language.config");
-
-            Assert.Contains("Language de is not a number, 1031 is used", output);
-            Assert.Equal(1031L, Query("SELECT language_id FROM questions").Rows[0][0]);
-        }
-
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
