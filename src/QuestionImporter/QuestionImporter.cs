@@ -91,11 +91,11 @@ namespace QuestionImporter
             }
             
             // Create output log file
-            const string NAMUFMT = "Progress_{0}.log";
+            const string LOG_FILE_NAME_FORMAT = "Progress_{0}.log";
             // One log file per second of start time; two runs in the same second share the name,
             // and File.CreateText overwrites the earlier file.
-            string DATEFMT = DateTime.Now.ToString("yyyyMMddHHmmss");
-            string logFile = string.Format(NAMUFMT, DATEFMT);
+            string startTime = DateTime.Now.ToString("yyyyMMddHHmmss");
+            string logFile = string.Format(LOG_FILE_NAME_FORMAT, startTime);
             try
             {
                 // WriteLine only copies text to this file once it is set, so anything written
