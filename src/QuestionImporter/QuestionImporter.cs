@@ -1,6 +1,4 @@
 using System;
-using System.Data.SqlClient;
-using System.Drawing.Imaging;
 using System.IO;
 using System.Reflection;
 using System.Xml;
@@ -193,15 +191,13 @@ namespace QuestionImporter
                                     // Import Mandator
                                     WriteLine(string.Format("Import Mandator {0}.", _mandatorName));
 
-                                    QuestionsImport _importer;
+                                    QuestionsImport importer = new QuestionsImport(_mandatorId, _userId, _userLogin, _languageId, string.Empty, _overrideQuestionLock);
 
-                                    _importer = new QuestionsImport(_mandatorId, _userId, _userLogin, _languageId, string.Empty, _overrideQuestionLock);
-
-                                    WriteLine(string.Format("Load XML file in memory ..."));
+                                    WriteLine("Load XML file in memory ...");
 
                                     // p may be null; the summary is then skipped, but sync and
                                     // apply still run.
-                                    QuestionsImport.PackageInfo p = _importer.ImportFromFile(inputFile);
+                                    QuestionsImport.PackageInfo p = importer.ImportFromFile(inputFile);
                                     if (p != null)
                                     {
                                         WriteLine(string.Format("Package-name: #TAB#{0}#LF#" +
@@ -221,7 +217,7 @@ namespace QuestionImporter
                                     }
                                     // Runs before applying, so the synced state is what gets
                                     // written to the data layer.
-                                    _importer.SyncQuestionsByTimeStamp();
+                                    importer.SyncQuestionsByTimeStamp();
 
                                     // Used when the config has no connectionstring element, or it
                                     // comes after import; the parameterless data layer is then
@@ -231,7 +227,7 @@ namespace QuestionImporter
 
                                     // A false result is only reported, not thrown, so
                                     // recommendations are updated only after a successful apply.
-                                    if (_importer.ApplyImportedToDatalayer(_datalayer, null, _outputStreamWriter))
+                                    if (importer.ApplyImportedToDatalayer(_datalayer, null, _outputStreamWriter))
                                     {
                                         // Import mandator import succeeded
                                         WriteLine(string.Format("Mandator {0} successfuly imported by {1}.", _mandatorName, _userLogin));
@@ -312,9 +308,7 @@ namespace QuestionImporter
         /// </summary>
         private static void WriteLine(string text)
         {
-            DateTime tmp = DateTime.Now;
-            tmp = tmp.ToLocalTime();
-            text = tmp.ToString() + " " + text;
+            text = DateTime.Now.ToString() + " " + text;
             if (_outputStreamWriter != null)
             {
                 // Write to Console for monitoring
